@@ -133,6 +133,7 @@ public sealed class LicensePanelTests : IDisposable
 		var email = Find<TextBox>(panel, "TrialEmail");
 		var start = Find<Button>(panel, "StartTrial");
 		email.Text = "ada@example";
+		start.Focus();
 		start.PerformClick();
 		Assert.Equal("Enter a valid email address to start your free trial.", message.Text);
 		Assert.True(email.Focused);
