@@ -1,6 +1,3 @@
-using SOLMEVIO.Tools;
-using SOLMEVIO.Tools.LicensingUI;
-
 namespace SOLMEVIO.Tools.LicensingUI.Example;
 
 /// <summary>The host program's part: the licensing core, its adapter and the panel in a Form.</summary>

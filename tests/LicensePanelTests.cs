@@ -1,9 +1,4 @@
-using SOLMEVIO.Tools;
-using SOLMEVIO.Tools.LicensingUI;
 using Xunit;
-
-// WinForms under Mono wants one test at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace SOLMEVIO.Tools.LicensingUI.Tests;
 
