@@ -169,10 +169,7 @@ public sealed class LicensePanel : UserControl
 		if (links.Controls.Count > 0)
 			rows.Add(links);
 		if (!string.IsNullOrWhiteSpace(screen.Disclosure))
-		{
-			var disclosure = Note(LicenseScreenOptions.Fill(screen.Disclosure, product, days, screen.Disclosure), new Padding(0, 2, 0, 6), "Disclosure");
-			rows.Add(disclosure);
-		}
+			rows.Add(Note(LicenseScreenOptions.Fill(screen.Disclosure, product, days, screen.Disclosure), new Padding(0, 2, 0, 6), "Disclosure"));
 		if (rows.Count == 0)
 			return null;
 
